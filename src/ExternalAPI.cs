@@ -6,7 +6,6 @@ using Node.Core.Data;
 using Node.Core.Data.Interfaces;
 using Node.Core.Document; 
 
-using Node.Core.Biz.Manageable;
 using Node.Core.Common;
 
 namespace DataFlow.PlugIn.Common 

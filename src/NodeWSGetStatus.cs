@@ -5,7 +5,6 @@ namespace DataFlow.PlugIn.Common
     using Node.Core.Biz.Objects;
     using Node.Core.Data.SQLServer;
     using Node.Core2;
-    using Node.Lib.Encryption;
     using Node.Lib.Utility;
     using System;
     using System.Collections;

@@ -8,7 +8,6 @@ using Node.Xml;
 using Node.Lib.Utility;
 using System.Xml;
 using Node.Core.Document;
-using Node.Core.Biz.Manageable;
 using Node.Core.Data;
 using System.Collections;
 

@@ -1,0 +1,26 @@
+// Stand-in for the node's log file writer (Node.Core.Logging.Logger).
+using System.IO;
+
+namespace Node.Core.Logging
+{
+    public class Logger
+    {
+        private string path;
+        private int level;
+
+        public Logger(string path, int level)
+        {
+            this.path = path;
+            this.level = level;
+        }
+
+        /// <summary>
+        /// Appends the message when its level is at or below the logger's level.
+        /// </summary>
+        public void Log(string message, int level)
+        {
+            if (level <= this.level)
+                File.AppendAllText(path, message);
+        }
+    }
+}
