@@ -190,7 +190,7 @@ namespace DataFlow.PlugIn.Common
         {
             FileInfo fi = new FileInfo(filename);
             if (!fi.Exists)
-                fi = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + filename);
+                fi = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename));
             if (!fi.Exists)
                 throw new Exception("can't find the file '" + filename + "'!");
 
@@ -206,7 +206,7 @@ namespace DataFlow.PlugIn.Common
         {
             FileInfo fi = new FileInfo(filename);
             if (!fi.Exists)
-                fi = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + filename);
+                fi = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename));
             if (fi.Exists)
             {
                 return File.ReadAllText(fi.FullName);

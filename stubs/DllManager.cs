@@ -15,7 +15,7 @@ namespace Node.Core.Common
         {
             string path = dllFullName;
             if (!File.Exists(path))
-                path = AppDomain.CurrentDomain.BaseDirectory + dllFullName;
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dllFullName);
             if (!File.Exists(path))
                 throw new Exception("can't find the assembly '" + dllFullName + "'!");
 
