@@ -67,6 +67,10 @@ namespace DataFlow.PlugIn.Common
                 {
                     ht.Add(name, new UTF8Encoding().GetBytes(((DataSet)value).GetXml()));
                 }
+                else if (value is byte[])
+                {
+                    ht.Add(name, (byte[])value);
+                }
                 else
                 {
                     ht.Add(name, new UTF8Encoding().GetBytes(string.Concat(value)));
