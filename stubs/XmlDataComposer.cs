@@ -41,10 +41,11 @@ namespace Node.Xml
                 foreach (DataRow row in table.Rows)
                 {
                     XmlNode copy = node.CloneNode(true);
-                    foreach (DataColumn column in table.Columns)
+                    foreach (XmlNode field in copy.SelectNodes("* | @*"))
                     {
-                        XmlNode field = copy.SelectSingleNode(column.ColumnName + " | @" + column.ColumnName);
-                        if (field != null)
+                        // The columns are found by name regardless of case.
+                        DataColumn column = table.Columns[field.Name];
+                        if (column != null)
                             field.InnerText = string.Concat(row[column]);
                     }
                     node.ParentNode.InsertBefore(copy, node);
