@@ -178,7 +178,6 @@ namespace DataFlow.PlugIn.Common
                             filenames[0].name = filenameStr;
                             filenames[0].type = GetFileType(filenameStr);
                         }
-                        filenames[0].type = GetFileType(sourceName);
                         filenames[0].content = (new UTF8Encoding()).GetBytes(Convert.ToString(sourceObj));
                     }
                     
