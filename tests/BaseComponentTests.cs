@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using DataFlow.Component.Interface;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

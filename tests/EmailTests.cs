@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

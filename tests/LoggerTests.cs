@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

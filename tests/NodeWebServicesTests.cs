@@ -6,6 +6,7 @@ using System.Text;
 using DataFlow.Component.Interface;
 using Node.Core.Data.SQLServer;
 using Node.Core.Document;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using DataFlow.Component.Interface;
 using Node.Core.Document;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

@@ -17,17 +17,6 @@ namespace DataFlow.PlugIn.Common.Tests
     {
         private static readonly Random random = new Random();
 
-        public class OperationLog : IActionOperationLog
-        {
-            public string OperationLogID { get; set; }
-            public string TransactionID { get; set; }
-            public string OperationName { get; set; }
-            public string UserName { get; set; }
-            public string RequestedIP { get; set; }
-            public string SecureToken { get; set; }
-            public string WebService { get; set; }
-        }
-
         public static OperationLog NewLog()
         {
             return new OperationLog { OperationLogID = random.Next(1, int.MaxValue).ToString(), TransactionID = "_" + Guid.NewGuid(), UserName = "tester", OperationName = "OP" };

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Node.Core.Document;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

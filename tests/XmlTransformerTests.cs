@@ -1,4 +1,5 @@
 using System.Linq;
+using Node.Core.API;
 using Xunit;
 using static DataFlow.PlugIn.Common.Tests.Steps;
 

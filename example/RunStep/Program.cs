@@ -20,17 +20,6 @@ namespace RunStep
     /// </summary>
     public class Program
     {
-        public class OperationLog : IActionOperationLog
-        {
-            public string OperationLogID { get; set; }
-            public string TransactionID { get; set; }
-            public string OperationName { get; set; }
-            public string UserName { get; set; }
-            public string RequestedIP { get; set; }
-            public string SecureToken { get; set; }
-            public string WebService { get; set; }
-        }
-
         public static int Main(string[] args)
         {
             if (args.Length == 0)
