@@ -24,6 +24,14 @@ namespace DataFlow.PlugIn.Common.Tests
             return new[] { Par("nodeURI", Url), Par("nodeVersion", version), Par("webMethod", method), Par("authUser", "user"), Par("authPassword", "secret"), Par("dataflow", "FLOW") }.Concat(more).ToArray();
         }
 
+        /// <summary>
+        /// A file that the stand-in node keeps for Url.
+        /// </summary>
+        private static string NodeFile(params string[] names)
+        {
+            return Data("Nodes", Uri.EscapeDataString(Url), Path.Combine(names));
+        }
+
         private static string Submit(OperationLog log, string version, string text)
         {
             return (string)Run(new NodeWebServices(), log, Call(version, "submit", Par("source", text), Par("filename", "data.xml"))).ParameterValue;
@@ -37,14 +45,14 @@ namespace DataFlow.PlugIn.Common.Tests
             OperationLog log = NewLog();
             log.OperationName = "OP" + Guid.NewGuid();
             string id = Submit(log, version, "<a>1</a>");
-            Assert.Equal("<a>1</a>", File.ReadAllText(Data("Nodes", Uri.EscapeDataString(Url), id, "XML", "data.xml")));
+            Assert.Equal("<a>1</a>", File.ReadAllText(NodeFile(id, "XML", "data.xml")));
             DataRow record = new OperationManager().GetOperationManagerTransByOpName(log.OperationName).Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { version.ToUpper(), Url, "FLOW", id }, new[] { record["VERSION_NO"], record["SUBMITTED_URL"], record["DATA_FLOW"], record["SUPPLIED_TRANS_ID"] });
 
             var docs = new[] { new NodeDocument { name = "a.txt", type = "FLAT", content = new byte[] { 65 } }, new NodeDocument { name = "b.xml", type = "XML", content = Encoding.UTF8.GetBytes("<b/>") } };
             var output = Run(new NodeWebServices(), log, Call(version, "submit", Previous("source", "docs", docs), Par("sendTransID", "True")));
             Assert.Equal(log.TransactionID, output.ParameterValue);
-            Assert.True(File.Exists(Data("Nodes", Uri.EscapeDataString(Url), log.TransactionID, "FLAT", "a.txt")));
+            Assert.True(File.Exists(NodeFile(log.TransactionID, "FLAT", "a.txt")));
         }
 
         [Fact]
@@ -57,7 +65,7 @@ namespace DataFlow.PlugIn.Common.Tests
             string web2 = (string)Run(new NodeWebServices(), NewLog(), Call("web2", "query", extra)).ParameterValue;
             Assert.Contains("<parameter name=\"state\">NJ</parameter>\n  <parameter name=\"city\">Newark</parameter>", web2.Replace("\r", ""));
             string solicited = (string)Run(new NodeWebServices(), NewLog(), Call("web2", "solicit", extra)).ParameterValue;
-            Assert.True(File.Exists(Data("Nodes", Uri.EscapeDataString(Url), solicited, "XML", "result.xml")));
+            Assert.True(File.Exists(NodeFile(solicited, "XML", "result.xml")));
         }
 
         [Fact]
