@@ -114,8 +114,9 @@ namespace DataFlow.PlugIn.Common
                 DataSet ds = dba.CallProcedureDataSet(string.Concat(this.GetValue(sp)), al);
 
                 // Only the first table decides the shape. One row with one column returns that
-                // cell named ".xml", with an OracleLob read as text. Any other non-empty result
-                // returns the full DataSet named ".ds".
+                // cell named ".xml", with a character OracleLob read as text, a BLOB as its bytes
+                // and a NULL one as "". Any other non-empty result returns
+                // the full DataSet named ".ds".
                 if (ds.Tables.Count == 0)
                     this.OutputParameter.ParameterValue = null;
                 else if (ds.Tables[0].Rows.Count == 1 && ds.Tables[0].Columns.Count == 1)
@@ -125,7 +126,8 @@ namespace DataFlow.PlugIn.Common
                     if (ds.Tables[0].Columns[0].DataType == typeof(OracleLob))
                     {
                         OracleLob lob = ds.Tables[0].Rows[0][0] as OracleLob;
-                        this.OutputParameter.ParameterValue = string.Concat(lob.Value);
+                        object lobValue = lob == null ? null : lob.Value;
+                        this.OutputParameter.ParameterValue = lobValue is byte[] ? lobValue : string.Concat(lobValue);
                     }
                     else
                     {
