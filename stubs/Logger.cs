@@ -15,12 +15,15 @@ namespace Node.Core.Logging
         }
 
         /// <summary>
-        /// Appends the message when its level is at or below the logger's level.
+        /// Appends the message when its level is at or below the logger's level, creating the file's folder when missing.
         /// </summary>
         public void Log(string message, int level)
         {
             if (level <= this.level)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.AppendAllText(path, message);
+            }
         }
     }
 }
