@@ -52,18 +52,18 @@ namespace DataFlow.PlugIn.Common
                 if (nodeURI == null || nodeVersion == null || webMethod == null || authUser == null || authPassword == null)
                     throw new Exception("Can't find the proper setting for NodeWebServices!");
                 
-                string nodeURI2 = Convert.ToString(GetValue(nodeURI));
+                string nodeURIStr = Convert.ToString(GetValue(nodeURI));
                 // The values are upper-cased, so comparisons with enum ToString() match only for
                 // upper-case enum member names.
-                string webMethod2 = Convert.ToString(GetValue(webMethod)).ToUpper();
-                string nodeVersion2 = Convert.ToString(GetValue(nodeVersion)).ToUpper();
-                string authMethod2 = Convert.ToString(GetValue(authMethod));
+                string webMethodStr = Convert.ToString(GetValue(webMethod)).ToUpper();
+                string nodeVersionStr = Convert.ToString(GetValue(nodeVersion)).ToUpper();
+                string authMethodStr = Convert.ToString(GetValue(authMethod));
 
                 // When the operation was solicited and this step submits back with an empty URI
                 // and TOKEN authentication, nothing is sent, the step is logged as done and null
                 // is returned.
-                if (opLog.WebService == OperationWebMethod.Solicit && webMethod2 == OperationWebMethod.Submit.ToString() && nodeURI2.Trim().Equals("")
-                    && authMethod2.ToUpper() == "TOKEN")
+                if (opLog.WebService == OperationWebMethod.Solicit && webMethodStr == OperationWebMethod.Submit.ToString() && nodeURIStr.Trim().Equals("")
+                    && authMethodStr.ToUpper() == "TOKEN")
                 {
                     WriteLog("The calling Node Webservices process is done.");
                     return null;
@@ -71,24 +71,24 @@ namespace DataFlow.PlugIn.Common
 
                 // A Web2 node is pinged first. Any failure sets directAttachment, which later
                 // turns on MTOM for the requestor. The ping response itself is not used.
-                if(nodeVersion2 == OperationVersion.Web2.ToString())
+                if(nodeVersionStr == OperationVersion.Web2.ToString())
                 {
-                    NodeRequestor reqtemp = new NodeRequestor(nodeURI2);
+                    NodeRequestor reqtemp = new NodeRequestor(nodeURIStr);
                     NodePing nodePing = new NodePing();
                     nodePing.hello = "hello";
                     try
                     {
 
-                        NodePingResponse nodePingResponse = reqtemp.NodePing(nodePing);
+                        reqtemp.NodePing(nodePing);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         directAttachment = true;
                     }
                 }
                 // Unlike GetActionParameter, this lookup matches "sendTransID" by exact case.
                 sendBackTransID = sendTransIDforSubmitOperation(input);
-                if (webMethod2 == OperationWebMethod.Query.ToString())
+                if (webMethodStr == OperationWebMethod.Query.ToString())
                 {
                     // Every input that is not a named setting becomes a query parameter, in input
                     // order. Here filename is not excluded, unlike in Solicit, while logMessage
@@ -104,21 +104,21 @@ namespace DataFlow.PlugIn.Common
                             parameters.Add(par);
                     }
 
-                    if (nodeVersion2 == OperationVersion.Web1.ToString())
+                    if (nodeVersionStr == OperationVersion.Web1.ToString())
                     {
-                        Node.Core.API.NodeRequestor req = new Node.Core.API.NodeRequestor(nodeURI2);
+                        Node.Core.API.NodeRequestor req = new Node.Core.API.NodeRequestor(nodeURIStr);
                         // Web1 Query always authenticates with user and password, even when
                         // authMethod is TOKEN.
-                        string UserToken0 = req.Authenticate(Convert.ToString(GetValue(authUser)), Convert.ToString(GetValue(authPassword)), Convert.ToString(GetValue(authMethod)));
+                        string userToken = req.Authenticate(Convert.ToString(GetValue(authUser)), Convert.ToString(GetValue(authPassword)), Convert.ToString(GetValue(authMethod)));
                         WriteLog("Authenticate Token obtained.");
 
-                        OutputParameter.ParameterValue = req.Query(UserToken0, Convert.ToString(GetValue(request)), Convert.ToString(GetValue(rowID)),
+                        OutputParameter.ParameterValue = req.Query(userToken, Convert.ToString(GetValue(request)), Convert.ToString(GetValue(rowID)),
                             Convert.ToString(GetValue(maxRows)), GetQueryParameter(parameters));
                     }
-                    else if (nodeVersion2 == OperationVersion.Web2.ToString())
+                    else if (nodeVersionStr == OperationVersion.Web2.ToString())
                     {
-                        NodeRequestor req = new NodeRequestor(nodeURI2);
-                        ((Microsoft.Web.Services3.WebServicesClientProtocol)(req)).RequireMtom = directAttachment;
+                        NodeRequestor req = new NodeRequestor(nodeURIStr);
+                        req.RequireMtom = directAttachment;
                         
                         Authenticate authentication = new Authenticate();
                         authentication.userId = Convert.ToString(GetValue(authUser));
@@ -126,11 +126,11 @@ namespace DataFlow.PlugIn.Common
                         authentication.authenticationMethod = Convert.ToString(GetValue(authMethod));
                         authentication.domain = Convert.ToString(GetValue(authDomain));
 
-                        string UserToken0 = req.Authenticate(authentication).securityToken;
+                        string userToken = req.Authenticate(authentication).securityToken;
                         WriteLog("Authenticate Token obtained.");
 
                         Query query = new Query();
-                        query.securityToken = UserToken0;
+                        query.securityToken = userToken;
                         query.dataflow = Convert.ToString(GetValue(dataflow));
                         query.request = Convert.ToString(GetValue(request));
                         query.rowId = Convert.ToString(GetValue(rowID));
@@ -140,7 +140,7 @@ namespace DataFlow.PlugIn.Common
                         OutputParameter.ParameterValue = req.Query(query);
                     }
                 }
-                else if (webMethod2 == OperationWebMethod.Submit.ToString())
+                else if (webMethodStr == OperationWebMethod.Submit.ToString())
                 {
 
                     object sourceObj = GetValue(source);
@@ -181,36 +181,36 @@ namespace DataFlow.PlugIn.Common
                         filenames[0].content = (new UTF8Encoding()).GetBytes(Convert.ToString(sourceObj));
                     }
                     
-                    if (nodeVersion2 == OperationVersion.Web1.ToString())
+                    if (nodeVersionStr == OperationVersion.Web1.ToString())
                     {
-                        Node.Core.API.NodeRequestor req = new Node.Core.API.NodeRequestor(nodeURI2);
-                        string UserToken0 = "";
+                        Node.Core.API.NodeRequestor req = new Node.Core.API.NodeRequestor(nodeURIStr);
+                        string userToken = "";
                         // TOKEN reuses the token already held by the operation log, without a new
                         // authentication call.
-                        if (authMethod2.ToUpper() == "TOKEN")
+                        if (authMethodStr.ToUpper() == "TOKEN")
                         {
-                            UserToken0 = opLog.SecureToken;
+                            userToken = opLog.SecureToken;
                         }
                         else
                         {
-                            UserToken0 = req.Authenticate(Convert.ToString(GetValue(authUser)), Convert.ToString(GetValue(authPassword)), Convert.ToString(GetValue(authMethod)));
+                            userToken = req.Authenticate(Convert.ToString(GetValue(authUser)), Convert.ToString(GetValue(authPassword)), Convert.ToString(GetValue(authMethod)));
                         }
                         WriteLog("Authenticate Token obtained.");
                         // The workflow transaction id is sent only when sendTransID is "TRUE".
                         if (!sendBackTransID)
-                            OutputParameter.ParameterValue = req.Submit(UserToken0, null, Convert.ToString(GetValue(dataflow)), filenames);
+                            OutputParameter.ParameterValue = req.Submit(userToken, null, Convert.ToString(GetValue(dataflow)), filenames);
                         else
-                            OutputParameter.ParameterValue = req.Submit(UserToken0, opLog.TransactionID, Convert.ToString(GetValue(dataflow)), filenames);
+                            OutputParameter.ParameterValue = req.Submit(userToken, opLog.TransactionID, Convert.ToString(GetValue(dataflow)), filenames);
                     }
-                    else if (nodeVersion2 == OperationVersion.Web2.ToString())
+                    else if (nodeVersionStr == OperationVersion.Web2.ToString())
                     {
-                        NodeRequestor req = new NodeRequestor(nodeURI2);
-                        ((Microsoft.Web.Services3.WebServicesClientProtocol)(req)).RequireMtom = directAttachment;
+                        NodeRequestor req = new NodeRequestor(nodeURIStr);
+                        req.RequireMtom = directAttachment;
 
-                        string UserToken0 = "";
-                        if (authMethod2.ToUpper() == "TOKEN")
+                        string userToken = "";
+                        if (authMethodStr.ToUpper() == "TOKEN")
                         {
-                            UserToken0 = opLog.SecureToken;
+                            userToken = opLog.SecureToken;
                         }
                         else
                         {
@@ -220,12 +220,12 @@ namespace DataFlow.PlugIn.Common
                             authentication.authenticationMethod = Convert.ToString(GetValue(authMethod));
                             authentication.domain = Convert.ToString(GetValue(authDomain));
                             
-                            UserToken0 = req.Authenticate(authentication).securityToken;
+                            userToken = req.Authenticate(authentication).securityToken;
                         }
                         WriteLog("Authenticate Token obtained.");
 
                         Submit submit = new Submit();
-                        submit.securityToken = UserToken0;
+                        submit.securityToken = userToken;
                         submit.dataflow = Convert.ToString(GetValue(dataflow));
                         submit.flowOperation = Convert.ToString(GetValue(flowOperation));
                         // When sendTransID is off, an empty string is sent, not null.
@@ -248,24 +248,24 @@ namespace DataFlow.PlugIn.Common
                     IOperationManager dbo = (new Node.Core.Data.DBManager()).GetOperationManagerDB();
                     OperationManagerTrans opTrans = dbo.CreateOperationManagerTrans();
                     opTrans.OperationName = opLog.OperationName;
-                    opTrans.NodeVersion = nodeVersion2;
+                    opTrans.NodeVersion = nodeVersionStr;
                     opTrans.Status = "Submitted";
                     opTrans.SubmittedDate = DateTime.Now;
-                    opTrans.SubmittedURL = nodeURI2;
+                    opTrans.SubmittedURL = nodeURIStr;
                     opTrans.TransID = opLog.TransactionID;
                     opTrans.DataFlow = Convert.ToString(GetValue(dataflow));
-                    if (nodeVersion2 == OperationVersion.Web1.ToString())
+                    if (nodeVersionStr == OperationVersion.Web1.ToString())
                     {
                         opTrans.TransIDSupplied = Convert.ToString(OutputParameter.ParameterValue);
                     }
-                    else if (nodeVersion2 == OperationVersion.Web2.ToString())
+                    else if (nodeVersionStr == OperationVersion.Web2.ToString())
                     {
                         opTrans.TransIDSupplied = Convert.ToString(OutputParameter.ParameterValue);
                     }
 
                     dbo.UpdateOperationManagerTrans(opTrans);
                 }
-                else if (webMethod2 == OperationWebMethod.Solicit.ToString())
+                else if (webMethodStr == OperationWebMethod.Solicit.ToString())
                 {
                     // Solicit builds the same parameter list as Query, except that filename is
                     // also excluded.
@@ -280,21 +280,21 @@ namespace DataFlow.PlugIn.Common
                             parameters.Add(par);
                     }
 
-                    if (nodeVersion2 == OperationVersion.Web1.ToString())
+                    if (nodeVersionStr == OperationVersion.Web1.ToString())
                     {
-                        Node.Core.API.NodeRequestor req = new Node.Core.API.NodeRequestor(nodeURI2);
+                        Node.Core.API.NodeRequestor req = new Node.Core.API.NodeRequestor(nodeURIStr);
 
-                        string UserToken0 = req.Authenticate(Convert.ToString(GetValue(authUser)), Convert.ToString(GetValue(authPassword)), Convert.ToString(GetValue(authMethod)));
+                        string userToken = req.Authenticate(Convert.ToString(GetValue(authUser)), Convert.ToString(GetValue(authPassword)), Convert.ToString(GetValue(authMethod)));
                         WriteLog("Authenticate Token obtained.");
 
                         // The Web1 Solicit call passes an empty string as its second argument.
-                        OutputParameter.ParameterValue = req.Solicit(UserToken0, "", Convert.ToString(GetValue(request)), GetQueryParameter(parameters));
+                        OutputParameter.ParameterValue = req.Solicit(userToken, "", Convert.ToString(GetValue(request)), GetQueryParameter(parameters));
                         
                     }
-                    else if (nodeVersion2 == OperationVersion.Web2.ToString())
+                    else if (nodeVersionStr == OperationVersion.Web2.ToString())
                     {
-                        NodeRequestor req = new NodeRequestor(nodeURI2);
-                        ((Microsoft.Web.Services3.WebServicesClientProtocol)(req)).RequireMtom = directAttachment;
+                        NodeRequestor req = new NodeRequestor(nodeURIStr);
+                        req.RequireMtom = directAttachment;
 
                         Authenticate authentication = new Authenticate();
                         authentication.userId = Convert.ToString(GetValue(authUser));
@@ -302,11 +302,11 @@ namespace DataFlow.PlugIn.Common
                         authentication.authenticationMethod = Convert.ToString(GetValue(authMethod));
                         authentication.domain = Convert.ToString(GetValue(authDomain));
 
-                        string UserToken0 = req.Authenticate(authentication).securityToken;
+                        string userToken = req.Authenticate(authentication).securityToken;
                         WriteLog("Authenticate Token obtained.");
 
                         Solicit solicit = new Solicit();
-                        solicit.securityToken = UserToken0;
+                        solicit.securityToken = userToken;
                         solicit.dataflow = Convert.ToString(GetValue(dataflow));
                         solicit.request = Convert.ToString(GetValue(request));
                         solicit.parameters = GetQueryParameterType(parameters);
