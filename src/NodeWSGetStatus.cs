@@ -116,16 +116,14 @@ namespace DataFlow.PlugIn.Common
                         authenticate.authenticationMethod = string.Concat(this.GetValue(authMethodParam));
                         authenticate.domain = string.Concat(this.GetValue(authDomainParam));
 
-                        // The cast to NetworkNode2 exposes the version 2 Authenticate and
-                        // GetStatus calls; the returned securityToken is passed to each later call
-                        // for this row.
-                        authToken = ((Node.Core2.Requestor.NetworkNode2)requestor).Authenticate(authenticate).securityToken;
+                        // The returned securityToken is passed to each later call for this row.
+                        authToken = requestor.Authenticate(authenticate).securityToken;
 
                         Node.Core2.Requestor.GetStatus getstatus = new Node.Core2.Requestor.GetStatus();
                         getstatus.securityToken = authToken;
                         getstatus.transactionId = dr["SUPPLIED_TRANS_ID"].ToString();
 
-                        Node.Core2.Requestor.StatusResponseType statusResponseType = ((Node.Core2.Requestor.NetworkNode2)requestor).GetStatus(getstatus);
+                        Node.Core2.Requestor.StatusResponseType statusResponseType = requestor.GetStatus(getstatus);
 
                         // The enum status is turned into its name and upper-cased so it can be
                         // compared with the configured status text.
@@ -203,8 +201,8 @@ namespace DataFlow.PlugIn.Common
         {
             string[] result = new string[arr.Count];
             int i = 0;
-            foreach (IActionParameter loop in arr)
-                result[i++] = string.Concat(loop.ParameterValue);
+            foreach (IActionParameter par in arr)
+                result[i++] = string.Concat(par.ParameterValue);
 
             return result;
 
@@ -218,11 +216,11 @@ namespace DataFlow.PlugIn.Common
         {
             Node.Core2.Requestor.ParameterType[] result = new Node.Core2.Requestor.ParameterType[arr.Count];
             int i = 0;
-            foreach (IActionParameter loop in arr)
+            foreach (IActionParameter par in arr)
             {
                 result[i] = new Node.Core2.Requestor.ParameterType();
-                result[i].parameterName = loop.ParameterName;
-                result[i++].Value = string.Concat(loop.ParameterValue);
+                result[i].parameterName = par.ParameterName;
+                result[i++].Value = string.Concat(par.ParameterValue);
             }
 
             return result;
