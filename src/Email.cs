@@ -52,14 +52,14 @@ namespace DataFlow.PlugIn.Common
                     // Byte content is attached as is; anything else is attached as UTF-8 text. The
                     // attachment name comes from GetName, so an indirect parameter lends its own
                     // name.
-                    byte[] content2 = null;
+                    byte[] attachmentContent = null;
                     if (attachmentObj is byte[])
-                        content2 = (byte[])attachmentObj;
+                        attachmentContent = (byte[])attachmentObj;
                     else
-                        content2 = (new UTF8Encoding()).GetBytes(Convert.ToString(attachmentObj));
+                        attachmentContent = (new UTF8Encoding()).GetBytes(Convert.ToString(attachmentObj));
 
                     // The stream must stay open until Send.
-                    MemoryStream ms= new MemoryStream(content2);
+                    MemoryStream ms= new MemoryStream(attachmentContent);
                     Attachment attach = new Attachment(ms, GetName(attachment));
 
                     email.Attachments = new ArrayList(new Attachment[] { attach });

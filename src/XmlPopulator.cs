@@ -83,8 +83,8 @@ namespace DataFlow.PlugIn.Common
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(inputContent);
 
-                XmlDataPopulator xdc = new XmlDataPopulator(xmlSettings, xmlDoc);
-                xdc.DB = this.GetDBAdapter(string.Concat(this.GetValue(dataSource)));
+                XmlDataPopulator xdp = new XmlDataPopulator(xmlSettings, xmlDoc);
+                xdp.DB = this.GetDBAdapter(string.Concat(this.GetValue(dataSource)));
                 Hashtable ht = new Hashtable();
 
                 // Every other input is passed to the populator as a name/value pair. A repeated
@@ -97,13 +97,13 @@ namespace DataFlow.PlugIn.Common
                         ht.Add(ap.ParameterName, this.GetValue(ap));
                 }
 
-                xdc.SetKeyValuePairs(ht);
+                xdp.SetKeyValuePairs(ht);
                 this.OutputParameter.ParameterName = this.AliasName + ".txt";
-                this.OutputParameter.ParameterValue = xdc.Convert();
+                this.OutputParameter.ParameterValue = xdp.Convert();
 
                 // A result other than SUCCESS does not fail the step. It is logged and still
                 // returned as the output.
-                if ((string)this.OutputParameter.ParameterValue == xdc.SUCCESS)
+                if ((string)this.OutputParameter.ParameterValue == xdp.SUCCESS)
                     this.WriteLog("The XmlPopulator process is done.");
                 else
                     this.WriteLog("XmlPopulator process is done with Error:" + this.OutputParameter.ParameterValue);

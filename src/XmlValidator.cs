@@ -32,11 +32,11 @@ namespace DataFlow.PlugIn.Common
             {
                 IActionParameter source = this.GetActionParameter(input, "source");
                 IActionParameter dataSource = this.GetActionParameter(input, "dataSource");
-                IActionParameter mapperFullName = this.GetActionParameter(input, "ruleFullName");
+                IActionParameter ruleFullName = this.GetActionParameter(input, "ruleFullName");
 
                 if (source == null
                     || dataSource == null
-                    || mapperFullName == null
+                    || ruleFullName == null
                     )
                 {
                     throw new Exception("Can't find the proper setting for XmlValidator!");
@@ -58,7 +58,7 @@ namespace DataFlow.PlugIn.Common
                 else
                     inputContentStr = string.Concat(inputContent);
 
-                string xmlRule = this.GetFileContent(string.Concat(this.GetValue(mapperFullName)), "RULE");
+                string xmlRule = this.GetFileContent(string.Concat(this.GetValue(ruleFullName)), "RULE");
 
                 XmlReaderSettings inputSettings = new XmlReaderSettings();
                 // DTDs in the input are parsed, and with no resolver no external resource they
