@@ -149,36 +149,36 @@ namespace DataFlow.PlugIn.Common
                     string filenameStr = Convert.ToString(GetValue(filename));
 
                     // Every kind of source is normalized into a document array before sending.
-                    NodeDocument[] filenames = null;
+                    NodeDocument[] documents = null;
                     if (sourceObj is NodeDocument[])
-                        filenames = (NodeDocument[])sourceObj;
+                        documents = (NodeDocument[])sourceObj;
                     else if (sourceObj is byte[])
                     {
-                        filenames = new NodeDocument[1];
-                        filenames[0] = new NodeDocument();
+                        documents = new NodeDocument[1];
+                        documents[0] = new NodeDocument();
                         // For a byte source, the document name and type come from the source
                         // parameter's name.
-                        filenames[0].name = sourceName;
-                        filenames[0].type = GetFileType(sourceName);
-                        filenames[0].content = (byte[])sourceObj;
+                        documents[0].name = sourceName;
+                        documents[0].type = GetFileType(sourceName);
+                        documents[0].content = (byte[])sourceObj;
                     }
                     else
                     {
-                        filenames = new NodeDocument[1];
-                        filenames[0] = new NodeDocument();
+                        documents = new NodeDocument[1];
+                        documents[0] = new NodeDocument();
                         // For a text source, a non-empty filename parameter supplies the document
                         // name.
                         if (filenameStr == "")
                         {
-                            filenames[0].name = sourceName;
-                            filenames[0].type = GetFileType(sourceName);
+                            documents[0].name = sourceName;
+                            documents[0].type = GetFileType(sourceName);
                         }
                         else
                         {
-                            filenames[0].name = filenameStr;
-                            filenames[0].type = GetFileType(filenameStr);
+                            documents[0].name = filenameStr;
+                            documents[0].type = GetFileType(filenameStr);
                         }
-                        filenames[0].content = (new UTF8Encoding()).GetBytes(Convert.ToString(sourceObj));
+                        documents[0].content = (new UTF8Encoding()).GetBytes(Convert.ToString(sourceObj));
                     }
                     
                     if (nodeVersionStr == OperationVersion.Web1.ToString())
@@ -198,9 +198,9 @@ namespace DataFlow.PlugIn.Common
                         WriteLog("Authenticate Token obtained.");
                         // The workflow transaction id is sent only when sendTransID is "TRUE".
                         if (!sendBackTransID)
-                            OutputParameter.ParameterValue = req.Submit(userToken, null, Convert.ToString(GetValue(dataflow)), filenames);
+                            OutputParameter.ParameterValue = req.Submit(userToken, null, Convert.ToString(GetValue(dataflow)), documents);
                         else
-                            OutputParameter.ParameterValue = req.Submit(userToken, opLog.TransactionID, Convert.ToString(GetValue(dataflow)), filenames);
+                            OutputParameter.ParameterValue = req.Submit(userToken, opLog.TransactionID, Convert.ToString(GetValue(dataflow)), documents);
                     }
                     else if (nodeVersionStr == OperationVersion.Web2.ToString())
                     {
@@ -230,7 +230,7 @@ namespace DataFlow.PlugIn.Common
                         submit.flowOperation = Convert.ToString(GetValue(flowOperation));
                         // When sendTransID is off, an empty string is sent, not null.
                         submit.transactionId = (sendBackTransID ? opLog.TransactionID : "");
-                        submit.documents = NodeRequestor.Convert(filenames);
+                        submit.documents = NodeRequestor.Convert(documents);
 
                         // A single SMTP notification entry with an empty value is always attached.
                         submit.notificationURI = new NotificationURIType[1];

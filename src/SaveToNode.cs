@@ -43,11 +43,11 @@ namespace DataFlow.PlugIn.Common
                 object sobj = this.GetValue(source);
                 string sname = this.GetName(source);
 
-                string stxt = string.Concat(this.GetValue(filename));
+                string filenameStr = string.Concat(this.GetValue(filename));
                 // A non-empty filename value replaces the source name. Document arrays keep their
                 // own names.
-                if (stxt != "")
-                    sname = stxt;
+                if (filenameStr != "")
+                    sname = filenameStr;
 
                 Hashtable ht = new Hashtable();
 
